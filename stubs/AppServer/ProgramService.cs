@@ -55,7 +55,7 @@ namespace AppServer
 			Console.WriteLine(line);
 			if (needsLogin && user == null)
 			{
-				throw new FaultException("La sesión no ha iniciado sesión: llame primero a ProgramLogin");
+				throw new FaultException("La sesión no tiene login: llame primero a ProgramLogin");
 			}
 		}
 
@@ -103,8 +103,9 @@ namespace AppServer
 		public object AS_GetParams(string ProviderName, ref object OwnerData)
 		{
 			Record(true, "AS_GetParams", ProviderName, OwnerData);
+			string result = ProviderName + ": " + Text(OwnerData);
 			OwnerData = Owner(OwnerData);
-			return ProviderName + ": " + Text(OwnerData);
+			return result;
 		}
 
 		public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
