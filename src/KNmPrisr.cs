@@ -45,29 +45,14 @@ namespace KNmPrisrBD
 			}
 			catch (CommunicationException ex)
 			{
+				// The server may already have applied the delta, so it is not sent again.
 				InicializaServer();
-				object res = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-				if (res == null)
-				{
-					return System.DBNull.Value;
-				}
-				else
-				{
-					return res;
-				}
+				throw new COMException(ex.GetType().FullName + Message);
 			}
 			catch (System.TimeoutException ex)
 			{
 				InicializaServer();
-				object res = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-				if (res == null)
-				{
-					return System.DBNull.Value;
-				}
-				else
-				{
-					return res;
-				}
+				throw new COMException(ex.GetType().FullName + Message);
 			}
 			catch (Exception ex)
 			{
@@ -294,13 +279,13 @@ namespace KNmPrisrBD
 			{
 				p_data_out = 0;
 				p_txtError = ex.Message;
-				return 0;
+				return 1;
 			}
 			catch (System.TimeoutException ex)
 			{
 				p_data_out = 0;
 				p_txtError = ex.Message;
-				return 0;
+				return 1;
 			}
 			catch (Exception ex)
 			{
@@ -489,22 +474,14 @@ namespace KNmPrisrBD
 			}
 			catch (CommunicationException ex)
 			{
+				// The server may already have executed the statement, so it is not sent again.
 				InicializaServer();
-				object[] arrDataIn = ((object[])(pDataIN));
-				object[] arrDataOut;
-				int res = com.EjecutarSQL(arrDataIn, out arrDataOut, out pStError);
-				pDataOUT = arrDataOut;
-
-				return res;
+				throw new COMException(ex.GetType().FullName + "  " + Message);
 			}
 			catch (System.TimeoutException ex)
 			{
 				InicializaServer();
-				object[] arrDataIn = ((object[])(pDataIN));
-				object[] arrDataOut;
-				int res = com.EjecutarSQL(arrDataIn, out arrDataOut, out pStError);
-				pDataOUT = arrDataOut;
-				return res;
+				throw new COMException(ex.GetType().FullName + "  " + Message);
 			}
 			catch (Exception ex)
 			{
@@ -530,12 +507,16 @@ namespace KNmPrisrBD
 
 		/// <summary>
 		/// The values are kept so that InicializaServer can rebuild an identical channel. The
-		/// previous channel object is replaced without being closed.
+		/// previous channel is aborted, since after a dropped connection it cannot be closed.
 		/// </summary>
 		public void Set_Appserver(string valueA, string valueB)
 		{
 			g_valueA = valueA;
 			g_valueB = valueB;
+			if (com != null)
+			{
+				(com as ICommunicationObject).Abort();
+			}
 			com = new ServiceWrapper<IProgramService>(valueA, valueB).Channel;
 		}
 

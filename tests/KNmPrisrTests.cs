@@ -100,6 +100,9 @@ namespace KNmPrisrBD.Tests
 			string error;
 			Assert.Equal(0, prisr.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
 			Assert.Equal(new object[] { "ana", null, "SELECT 1" }, dataOut);
+			ProgramService.Next = () => OperationContext.Current.Channel.Abort();
+			Assert.Throws<COMException>(() => prisr.EjecutarSQL(new object[] { "DELETE 1" }, out dataOut, out error));
+			Assert.Single(ProgramService.Calls, "EjecutarSQL({\"DELETE 1\"})");
 		}
 
 		[Fact]
@@ -113,6 +116,9 @@ namespace KNmPrisrBD.Tests
 			Assert.Equal(new byte[] { 1, 2 }, prisr.AS_GetRecords("Empleados", 5, out count, 0, "sel", ref parameters, ref owner));
 			Assert.Equal(5, count);
 			Assert.Contains("Empleados", ((string)prisr.AS_GetProviderNames()).Split(';'));
+			ProgramService.Next = () => OperationContext.Current.Channel.Abort();
+			Assert.Throws<COMException>(() => prisr.AS_ApplyUpdates("Pagos", new byte[] { 3 }, 0, out count, ref owner));
+			Assert.Single(ProgramService.Calls, call => call.StartsWith("AS_ApplyUpdates(\"Pagos\""));
 		}
 
 		[Fact]
@@ -169,6 +175,7 @@ namespace KNmPrisrBD.Tests
 			prisr.AS_GetRecords("P", 1, out count, 0, "", ref parameters, ref owner);
 			Assert.Equal("ana:c", owner);
 			RestartServer();
+			Assert.Throws<COMException>(() => prisr.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
 			Assert.Equal(0, prisr.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
 			Assert.Equal("ana", ((object[])dataOut)[0]);
 			RestartServer();

@@ -17,6 +17,9 @@ namespace AppServer
 		/// <summary>One line a call received: the operation and its values.</summary>
 		public static readonly List<string> Calls = new List<string>();
 
+		/// <summary>Run once by the next call, after it is recorded, in that call's context.</summary>
+		public static Action Next;
+
 		/// <summary>The last data packet applied to each provider, by provider name.</summary>
 		private static readonly Dictionary<string, object> packets = new Dictionary<string, object>();
 
@@ -53,6 +56,8 @@ namespace AppServer
 			string line = operation + "(" + string.Join(", ", values.Select(Text)) + ")";
 			lock (Calls) Calls.Add(line);
 			Console.WriteLine(line);
+			Action next = Interlocked.Exchange(ref Next, null);
+			if (next != null) next();
 			if (needsLogin && user == null)
 			{
 				throw new FaultException("La sesión no tiene login: llame primero a ProgramLogin");
