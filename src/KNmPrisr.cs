@@ -21,8 +21,8 @@ namespace KNmPrisrBD
 		private object g_data_in;
 		private object g_data_out;
 		private string g_Txterror;
-		private string g_valueA;
-		private string g_valueB;
+		private string g_host;
+		private string g_port;
 
 		public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
 		{
@@ -496,7 +496,7 @@ namespace KNmPrisrBD
 		/// </summary>
 		private void InicializaServer()
 		{
-			Set_Appserver(g_valueA, g_valueB);
+			Set_Appserver(g_host, g_port);
 			// g_data_in is whatever the last ProgramLogin call received. If no login has happened
 			// yet, it is null.
 			if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -509,15 +509,15 @@ namespace KNmPrisrBD
 		/// The values are kept so that InicializaServer can rebuild an identical channel. The
 		/// previous channel is aborted, since after a dropped connection it cannot be closed.
 		/// </summary>
-		public void Set_Appserver(string valueA, string valueB)
+		public void Set_Appserver(string host, string port)
 		{
-			g_valueA = valueA;
-			g_valueB = valueB;
+			g_host = host;
+			g_port = port;
 			if (com != null)
 			{
 				(com as ICommunicationObject).Abort();
 			}
-			com = new ServiceWrapper<IProgramService>(valueA, valueB).Channel;
+			com = new ServiceWrapper<IProgramService>(host, port).Channel;
 		}
 
 		private void OnChannelFaulted(object sender, EventArgs e)
@@ -551,7 +551,7 @@ namespace KNmPrisrBD
 	[Guid("3F72D7F2-4274-450B-B86B-BF313A8615FB")]
 	public interface IKNmPrisr
 	{
-		void Set_Appserver(string valueA, string valueB);
+		void Set_Appserver(string host, string port);
 		int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 		int Generic(object pDataIN, out object pDataOUT);
 		System.DateTime BuscarFechaServidor();
