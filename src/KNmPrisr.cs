@@ -47,12 +47,12 @@ namespace KNmPrisrBD
 			{
 				// The server may already have applied the delta, so it is not sent again.
 				InicializaServer();
-				throw new COMException(ex.GetType().FullName + Message);
+				throw new COMException(ex.GetType().FullName + InactivityMessage);
 			}
 			catch (System.TimeoutException ex)
 			{
 				InicializaServer();
-				throw new COMException(ex.GetType().FullName + Message);
+				throw new COMException(ex.GetType().FullName + InactivityMessage);
 			}
 			catch (Exception ex)
 			{
@@ -63,7 +63,7 @@ namespace KNmPrisrBD
 		/// Inactivity text used in place of the exception message for connection and timeout
 		/// failures in the methods that do not retry.
 		/// </summary>
-		private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+		private string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
 		public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
 		{
@@ -150,7 +150,7 @@ namespace KNmPrisrBD
 			}
 			catch (System.TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + Message);
+				throw new COMException(ex.GetType().FullName + InactivityMessage);
 			}
 			catch (Exception ex)
 			{
@@ -175,7 +175,7 @@ namespace KNmPrisrBD
 			}
 			catch (System.TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + Message);
+				throw new COMException(ex.GetType().FullName + InactivityMessage);
 			}
 			catch (Exception ex)
 			{
@@ -200,7 +200,7 @@ namespace KNmPrisrBD
 			}
 			catch (System.TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + Message);
+				throw new COMException(ex.GetType().FullName + InactivityMessage);
 			}
 			catch (Exception ex)
 			{
@@ -225,7 +225,7 @@ namespace KNmPrisrBD
 			}
 			catch (System.TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + Message);
+				throw new COMException(ex.GetType().FullName + InactivityMessage);
 			}
 			catch (Exception ex)
 			{
@@ -250,7 +250,7 @@ namespace KNmPrisrBD
 			}
 			catch (System.TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + Message);
+				throw new COMException(ex.GetType().FullName + InactivityMessage);
 			}
 			catch (Exception ex)
 			{
@@ -320,11 +320,11 @@ namespace KNmPrisrBD
 			}
 			catch (CommunicationException ex)
 			{
-				throw new COMException(ex.GetType().FullName + Message);
+				throw new COMException(ex.GetType().FullName + InactivityMessage);
 			}
 			catch (System.TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + Message);
+				throw new COMException(ex.GetType().FullName + InactivityMessage);
 			}
 			catch (Exception ex)
 			{
@@ -344,11 +344,11 @@ namespace KNmPrisrBD
 			}
 			catch (CommunicationException ex)
 			{
-				throw new COMException(ex.GetType().FullName + "  " + Message);
+				throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (System.TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + "  " + Message);
+				throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (Exception ex)
 			{
@@ -368,11 +368,11 @@ namespace KNmPrisrBD
 			}
 			catch (CommunicationException ex)
 			{
-				throw new COMException(ex.GetType().FullName + "  " + Message);
+				throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (System.TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + "  " + Message);
+				throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (Exception ex)
 			{
@@ -395,11 +395,11 @@ namespace KNmPrisrBD
 			}
 			catch (CommunicationException ex)
 			{
-				throw new COMException(ex.GetType().FullName + "  " + Message);
+				throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (System.TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + "  " + Message);
+				throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (Exception ex)
 			{
@@ -421,11 +421,11 @@ namespace KNmPrisrBD
 			}
 			catch (CommunicationException ex)
 			{
-				throw new COMException(ex.GetType().FullName + "  " + Message);
+				throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (System.TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + "  " + Message);
+				throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (Exception ex)
 			{
@@ -446,11 +446,11 @@ namespace KNmPrisrBD
 			}
 			catch (CommunicationException ex)
 			{
-				throw new COMException(ex.GetType().FullName + "  " + Message);
+				throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (System.TimeoutException ex)
 			{
-				throw new COMException(ex.GetType().FullName + "  " + Message);
+				throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (Exception ex)
 			{
@@ -476,12 +476,12 @@ namespace KNmPrisrBD
 			{
 				// The server may already have executed the statement, so it is not sent again.
 				InicializaServer();
-				throw new COMException(ex.GetType().FullName + "  " + Message);
+				throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (System.TimeoutException ex)
 			{
 				InicializaServer();
-				throw new COMException(ex.GetType().FullName + "  " + Message);
+				throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
 			}
 			catch (Exception ex)
 			{
