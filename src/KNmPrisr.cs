@@ -71,14 +71,14 @@ namespace KNmPrisrBD
 			{
 				CommandText = "";
 			}
-			// A DBNull from COM becomes "", which the next step wraps as a one-element array { ""
-			// }.
+			// A DBNull from COM becomes "", which the next step wraps as the one-element array
+			// { "" }.
 			if (Params is System.DBNull)
 			{
 				Params = "";
 			}
 			object[] varParams;
-			if (Params is object[] && !(Params is System.DBNull))
+			if (Params is object[])
 			{
 				varParams = ((object[])Params);
 			}
@@ -238,7 +238,6 @@ namespace KNmPrisrBD
 			try
 			{
 				com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
-					return;
 			}
 			catch (FaultException ex)
 			{
@@ -265,9 +264,8 @@ namespace KNmPrisrBD
 				// Stored before the cast so that InicializaServer can replay the same login after
 				// a reconnect.
 				g_data_in = p_data_in;
-				object[] arrParams = ((object[])(p_data_in));
-				object[]arrDataOut;
-				int res = com.ProgramLogin(arrParams, out arrDataOut, out p_txtError);
+				object[] arrDataOut;
+				int res = com.ProgramLogin((object[])p_data_in, out arrDataOut, out p_txtError);
 				p_data_out = arrDataOut;
 				return res;
 			}
@@ -384,9 +382,8 @@ namespace KNmPrisrBD
 		{
 			try
 			{
-				object[] arrPrograma = ((object[])(pArrPrograma));
 				object[] arrDataOut;
-				com.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out arrDataOut);
+				com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out arrDataOut);
 				pDataOUT = arrDataOut;
 			}
 			catch (FaultException ex)
@@ -411,9 +408,7 @@ namespace KNmPrisrBD
 		{
 			try
 			{
-				object[] arrDataIn = ((object[])(pDataIN));
-				int res = com.GenerarRMT(arrDataIn);
-				return res;
+				return com.GenerarRMT((object[])pDataIN);
 			}
 			catch (FaultException ex)
 			{
@@ -437,8 +432,7 @@ namespace KNmPrisrBD
 		{
 			try
 			{
-				object[] arrDataIn = ((object[])(pDataIN));
-				com.AsignaEmpresa(arrDataIn);
+				com.AsignaEmpresa((object[])pDataIN);
 			}
 			catch (FaultException ex)
 			{
@@ -462,9 +456,8 @@ namespace KNmPrisrBD
 		{
 			try
 			{
-				object[] arrDataIn = ((object[])(pDataIN));
 				object[] arrDataOut;
-				int res = com.EjecutarSQL(arrDataIn, out arrDataOut, out pStError);
+				int res = com.EjecutarSQL((object[])pDataIN, out arrDataOut, out pStError);
 				pDataOUT = arrDataOut;
 				return res;
 			}
